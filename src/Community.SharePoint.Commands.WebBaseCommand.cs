@@ -1,0 +1,6 @@
+using System.Management.Automation;
+
+namespace Community.SharePoint.Commands
+{
+    enum MatchMode { ALL, ByURL, ByInput }
+}

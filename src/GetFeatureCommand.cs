@@ -1,0 +1,9 @@
+namespace Community.SharePoint.Commands
+{
+    using System.Management.Automation;
+    using Microsoft.SharePoint;
+
+    class GetFeatureCommand : Cmdlet
+    {
+    }
+}
