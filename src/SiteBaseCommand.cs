@@ -157,9 +157,16 @@ namespace Community.SharePoint.Commands
         #endregion
     }
 
-    [Cmdlet("Get", "Site", SupportsShouldProcess = false)]
+    [Cmdlet("Get", "Site", SupportsShouldProcess = false, DefaultParameterSetName = "ByUrl")]
     public class GetSiteCommand : SiteBaseCommand
     {
+        protected override void ProcessRecord()
+        {
+            foreach (SPSite site in this.MatchingSites())
+            {
+                this.WriteObject(site);
+            }
+        }
     }
 
 
