@@ -69,7 +69,8 @@ namespace Microsoft.SharePoint.Administration
         /// </summary>
         internal static SPWeb Deepest(IEnumerable<SPWeb> webs, string url)
         {
-            return webs.Where(w => SameUrl(url, w.Url) || Normalize(url).StartsWith(w.Url + "/", StringComparison.OrdinalIgnoreCase))
+            string target = Normalize(url);
+            return webs.Where(w => target.Equals(w.Url, StringComparison.OrdinalIgnoreCase) || target.StartsWith(w.Url + "/", StringComparison.OrdinalIgnoreCase))
                        .OrderByDescending(w => w.Url.Length).FirstOrDefault();
         }
 
