@@ -150,14 +150,15 @@ namespace Community.SharePoint.Commands
                 }
                 else
                 {
-                    using (SPSite _curSite = new SPSite(URL))
-                    using (SPWeb _curWeb = _curSite.OpenWeb())
+                    SPSite _curSite = new SPSite(URL);
+                    SPWeb _curWeb = _curSite.OpenWeb();
                     {
                         _matchingWebs.Add(_curWeb);
 
                         if (_recurse)
                         {
-                            foreach (SPWeb web in _curWeb.Webs)
+                            for (int i = _matchingWebs.Count - 1; i < _matchingWebs.Count; i++)
+                            foreach (SPWeb web in _matchingWebs[i].Webs)
                             {
                                 _matchingWebs.Add(web);
                             }
@@ -182,7 +183,8 @@ namespace Community.SharePoint.Commands
 
                 if (_recurse)
                 {
-                    foreach (SPWeb web in item.Webs)
+                    for (int i = _matchingWebs.Count - 1; i < _matchingWebs.Count; i++)
+                    foreach (SPWeb web in _matchingWebs[i].Webs)
                     {
                         _matchingWebs.Add(web);
                     }

@@ -110,7 +110,7 @@ namespace Community.SharePoint.Commands
             }
 
             // return the newly created web as the command result
-            using (SPSite newSite = new SPSite(_url))
+            SPSite newSite = new SPSite(_url);
             {
                 WriteObject(newSite.OpenWeb());
             }

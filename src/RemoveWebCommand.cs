@@ -29,7 +29,7 @@ namespace Community.SharePoint.Commands
                 foreach (SPWeb web in this.MatchingWebs())
                 {
 
-                    if (ShouldProcess(web.Url, "Deleting") || _force)
+                    if (ShouldProcess(web.Url, "Deleting"))
                     {
                         if (web.Webs.Count > 0) {
                             WriteDebug(String.Format("{0} has {1} sub webs.", web.Url, web.Webs.Count));

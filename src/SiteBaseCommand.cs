@@ -118,7 +118,7 @@ namespace Community.SharePoint.Commands
             {
                 if ( _disableWildCardReplacement || !WildcardPattern.ContainsWildcardCharacters(URL))
                 {
-                    using (SPSite _curSite = new SPSite(URL))
+                    SPSite _curSite = new SPSite(URL);
                     {
                         _matchingSites.Add(_curSite);
                     }

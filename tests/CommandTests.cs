@@ -54,25 +54,31 @@ namespace Community.SharePoint.Commands.Tests
         }
 
         [Fact]
-        public void GetWebRecurseAddsTheDirectSubwebs()
+        public void GetWebRecurseAddsEverySubweb()
         {
-            Assert.Equal(new[] { "http://intranet/sites/projects", "http://intranet/sites/projects/alpha" }, Run("(Get-Web http://intranet/sites/projects -Recurse).Url").Output);
+            string[] expected = { "http://intranet/sites/projects", "http://intranet/sites/projects/alpha", "http://intranet/sites/projects/alpha/specs" };
+
+            Assert.Equal(expected, Run("(Get-Web http://intranet/sites/projects -Recurse).Url").Output);
+            Assert.Equal(expected, Run("(Get-Web http://intranet/sites/projects | Get-Web -Recurse).Url").Output);
         }
 
         [Fact]
         public void NewWebReturnsTheNewWebAndGetWebFindsIt()
         {
-            Assert.Equal(new[] { "http://intranet/it/new|Team" }, Run("New-Web http://intranet/it/new/ -Title Team | ForEach-Object { $_.Url + '|' + $_.Title }").Output);
+            Assert.Equal(new[] { "http://intranet/it/new|Team" }, Run("$web = New-Web http://intranet/it/new/ -Title Team; $web.Url + '|' + $web.Title").Output);
             Assert.Equal(new[] { "http://intranet/it/new" }, Run("(Get-Web http://intranet/it/new).Url").Output);
         }
 
         [Fact]
-        public void RemoveWebDeletesTheWeb()
+        public void RemoveWebDeletesTheWebAndWithRecurseItsSubwebs()
         {
-            Run("New-Web http://intranet/it/old");
+            Run("New-Web http://intranet/it/old; New-Web http://intranet/it/old/sub; New-Web http://intranet/it/old/sub/leaf");
 
-            Assert.Empty(Run("Remove-Web http://intranet/it/old -Confirm:$false").Errors);
-            Assert.DoesNotContain("http://intranet/it/old", Run("(Get-Web 'http://intranet/it/*').Url").Output);
+            Run("Remove-Web http://intranet/it/old -Recurse -WhatIf -Force");
+            Assert.Equal(3, Run("(Get-Web 'http://intranet/it/old*').Url").Output.Count);
+
+            Assert.Empty(Run("Remove-Web http://intranet/it/old -Recurse -Confirm:$false").Errors);
+            Assert.Empty(Run("(Get-Web 'http://intranet/it/old*').Url").Output);
         }
 
         [Fact]

@@ -1,6 +1,6 @@
 // Stand-in for the SharePoint server object model (Microsoft.SharePoint), which cannot be had here: site
 // collections and webs of the in-memory farm that SPFarm.Local reads. Only the members that the cmdlets call
-// are here. Dispose changes nothing, since the cmdlets write a web to the pipeline after disposing it.
+// are here. Once a site collection is disposed, it and the webs opened from it throw ObjectDisposedException.
 namespace Microsoft.SharePoint
 {
     using System;
@@ -17,6 +17,7 @@ namespace Microsoft.SharePoint
     {
         private readonly string _url;
         private readonly SPWeb _rootWeb;
+        internal bool _disposed;
 
         public SPSite(string url)
         {
@@ -31,7 +32,7 @@ namespace Microsoft.SharePoint
 
         public string Url
         {
-            get { return this._rootWeb.Url; }
+            get { return this._rootWeb.OpenIn(this).Url; }
         }
 
         /// <summary>
@@ -41,7 +42,7 @@ namespace Microsoft.SharePoint
         {
             get
             {
-                List<SPWeb> webs = new List<SPWeb> { this._rootWeb };
+                List<SPWeb> webs = new List<SPWeb> { this._rootWeb.OpenIn(this) };
                 for (int i = 0; i < webs.Count; i++)
                 {
                     webs.AddRange(webs[i].Webs);
@@ -56,22 +57,37 @@ namespace Microsoft.SharePoint
         /// </summary>
         public SPWeb OpenWeb()
         {
-            return SPFarm.Deepest(SPFarm.Local._webs, this._url);
+            return SPFarm.Deepest(SPFarm.Local._webs, this._url).OpenIn(this);
         }
 
         public void Dispose()
         {
+            this._disposed = true;
         }
     }
 
     public class SPWeb : IDisposable
     {
+        private readonly string _url;
+        private SPSite _site;
+
         internal SPWeb(string url)
         {
-            this.Url = url;
+            this._url = url;
         }
 
-        public string Url { get; private set; }
+        public string Url
+        {
+            get
+            {
+                if (this._site != null && this._site._disposed)
+                {
+                    throw new ObjectDisposedException("SPSite", "The site collection of " + this._url + " is disposed.");
+                }
+
+                return this._url;
+            }
+        }
 
         public string Title { get; internal set; }
 
@@ -88,7 +104,7 @@ namespace Microsoft.SharePoint
         /// </summary>
         public SPWebCollection Webs
         {
-            get { return new SPWebCollection(SPFarm.Local._webs.Where(w => SPFarm.SameUrl(SPFarm.ParentUrl(w.Url), this.Url)).ToList()); }
+            get { return new SPWebCollection(SPFarm.Local._webs.Where(w => SPFarm.SameUrl(SPFarm.ParentUrl(w.Url), this.Url)).Select(w => w.OpenIn(this._site)).ToList()); }
         }
 
         public bool IsRootWeb
@@ -98,7 +114,17 @@ namespace Microsoft.SharePoint
 
         public void Delete()
         {
-            SPFarm.Local._webs.Remove(this);
+            SPFarm.Local._webs.Remove(SPFarm.Local.Find(this.Url));
+        }
+
+        /// <summary>
+        /// A copy of this web of the farm that lives as long as the given site collection
+        /// </summary>
+        internal SPWeb OpenIn(SPSite site)
+        {
+            SPWeb web = (SPWeb)this.MemberwiseClone();
+            web._site = site;
+            return web;
         }
 
         public void Dispose()
