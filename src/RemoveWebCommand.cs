@@ -48,7 +48,6 @@ namespace Community.SharePoint.Commands
                             try
                             {
                                 this.WriteVerbose(String.Format("Deleting web:{0}", web.Url));
-                                this.WriteVerbose(String.Format("Deleting web:{0}", web.Url));
                                 web.Delete();
                             }
                             catch (Exception ex)
