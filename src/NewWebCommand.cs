@@ -111,9 +111,7 @@ namespace Community.SharePoint.Commands
 
             // return the newly created web as the command result
             SPSite newSite = new SPSite(_url);
-            {
-                WriteObject(newSite.OpenWeb());
-            }
+            WriteObject(newSite.OpenWeb());
 
 
         }

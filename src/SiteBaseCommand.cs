@@ -119,9 +119,7 @@ namespace Community.SharePoint.Commands
                 if ( _disableWildCardReplacement || !WildcardPattern.ContainsWildcardCharacters(URL))
                 {
                     SPSite _curSite = new SPSite(URL);
-                    {
-                        _matchingSites.Add(_curSite);
-                    }
+                    _matchingSites.Add(_curSite);
 
                 }
                 else

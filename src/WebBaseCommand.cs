@@ -152,18 +152,17 @@ namespace Community.SharePoint.Commands
                 {
                     SPSite _curSite = new SPSite(URL);
                     SPWeb _curWeb = _curSite.OpenWeb();
-                    {
-                        _matchingWebs.Add(_curWeb);
+                    _matchingWebs.Add(_curWeb);
 
-                        if (_recurse)
+                    if (_recurse)
+                    {
+                        for (int i = _matchingWebs.Count - 1; i < _matchingWebs.Count; i++)
                         {
-                            for (int i = _matchingWebs.Count - 1; i < _matchingWebs.Count; i++)
                             foreach (SPWeb web in _matchingWebs[i].Webs)
                             {
                                 _matchingWebs.Add(web);
                             }
                         }
-
                     }
                 }
 
@@ -184,9 +183,11 @@ namespace Community.SharePoint.Commands
                 if (_recurse)
                 {
                     for (int i = _matchingWebs.Count - 1; i < _matchingWebs.Count; i++)
-                    foreach (SPWeb web in _matchingWebs[i].Webs)
                     {
-                        _matchingWebs.Add(web);
+                        foreach (SPWeb web in _matchingWebs[i].Webs)
+                        {
+                            _matchingWebs.Add(web);
+                        }
                     }
                 }
             }
